@@ -234,7 +234,7 @@ namespace WeatherAlarm
 				new System.Threading.Thread(new System.Threading.ThreadStart(() =>
 				{
 					binder.GetLoadWeatherService().LoadRainImages();
-				}));
+				})).Start();
 			}
 
 			ArrayAdapter radarAutoCompleteAdapter;
@@ -281,7 +281,7 @@ namespace WeatherAlarm
 						{
 							binder.GetLoadWeatherService().LoadRainImages();
 						}
-						));
+						)).Start();
 						autoCompleteTextView.Threshold = 1;
 					}
 					catch
@@ -320,7 +320,7 @@ namespace WeatherAlarm
 					{
 						binder.GetLoadWeatherService().LoadRainImages();
 					}
-				));
+				)).Start();
 
 				if (autoCompleteTextView.Text == "")
 				{

@@ -617,7 +617,7 @@ namespace WeatherAlarm
 				.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification))
                 .SetContentTitle("Weather Alarm Notification")
                 .SetContentText(Message)
-                .SetSmallIcon(Resource.Drawable.Icon)
+                .SetSmallIcon(Resource.Drawable.icon)
 				.SetLights(Color.Red, 500, 1000)
                 .Build();
 
