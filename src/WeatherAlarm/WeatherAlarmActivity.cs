@@ -61,7 +61,8 @@ namespace WeatherAlarm
 			{
 				if (e.Event.Action == MotionEventActions.Down)
 				{
-					if (binder != null)
+					// The square is placed on a frame, so a tap before the first one does nothing.
+					if (binder != null && binder.GetLoadWeatherService().rainImage[0] != null)
 					{
 						int[] location = new int[2];
 						myRadarImageView.GetLocationOnScreen(location);
@@ -107,37 +108,49 @@ namespace WeatherAlarm
 
             WIFIOnly.Click += (sender, e) =>
             {
-				if (WIFIOnly.Checked)
+				// Before the service is bound the click is not saved; binding shows the saved value.
+				if (binder != null)
 				{
-					binder.GetLoadWeatherService().loadOverWIFIOnly = true;
+					if (WIFIOnly.Checked)
+					{
+						binder.GetLoadWeatherService().loadOverWIFIOnly = true;
+					}
+					else
+					{
+						binder.GetLoadWeatherService().loadOverWIFIOnly = false;
+					}
+					binder.GetLoadWeatherService().SaveValues();
 				}
-				else
-				{
-					binder.GetLoadWeatherService().loadOverWIFIOnly = false;
-				}
-				binder.GetLoadWeatherService().SaveValues();
             };
 
 			ModerateHeavyRainOnly.Click += (sender, e) =>
 			{
-				if (ModerateHeavyRainOnly.Checked)
+				if (binder != null)
 				{
-					binder.GetLoadWeatherService().moderateHeavyRainOnly = true;
+					if (ModerateHeavyRainOnly.Checked)
+					{
+						binder.GetLoadWeatherService().moderateHeavyRainOnly = true;
+					}
+					else
+					{
+						binder.GetLoadWeatherService().moderateHeavyRainOnly = false;
+					}
+					binder.GetLoadWeatherService().SaveValues();
 				}
-				else
-				{
-					binder.GetLoadWeatherService().moderateHeavyRainOnly = false;
-				}
-				binder.GetLoadWeatherService().SaveValues();
 			};
         }
 
         protected override void OnStart()
         {
             base.OnStart();
-            Intent serviceToStart = new Intent("com.obnoria.WeatherAlarmService");
-			loadWeatherServiceConnection = new LoadWeatherServiceConnection(this);
-			BindService(serviceToStart, loadWeatherServiceConnection, Bind.AutoCreate);
+			// Bound once, at the first start; OnDestroy unbinds. Android binds only an explicit
+			// intent, one that names the service's class.
+			if (loadWeatherServiceConnection == null)
+			{
+				Intent serviceToStart = new Intent(this, typeof(WeatherAlarmService));
+				loadWeatherServiceConnection = new LoadWeatherServiceConnection(this);
+				BindService(serviceToStart, loadWeatherServiceConnection, Bind.AutoCreate);
+			}
         }
 
 		protected override void OnResume()
@@ -145,14 +158,14 @@ namespace WeatherAlarm
 			base.OnResume();
 
 			// Only one animation thread is created per activity instance, even when OnResume runs
-			// again.
+			// again. It ends once the activity is destroyed.
 			if (myActivityThread == null)
 			{
 				myActivityThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
 					{
 						bool myUIThreadIsRunning;
 
-						while (true)
+						while (!IsDestroyed)
 						{
 
 							if (binder != null)

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Net.NetworkInformation;
 using Android.Net;
 using Android.Media;
+using System.Runtime.CompilerServices;
 
 namespace WeatherAlarm
 {
@@ -259,6 +260,7 @@ namespace WeatherAlarm
 		public bool moderateHeavyRainOnly = true;
 		
 		private Thread myServiceThread;
+		private bool isDestroyed;
 		
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
@@ -271,9 +273,9 @@ namespace WeatherAlarm
             {
                 myServiceThread = new Thread(delegate ()
                 {
-                    // The loop has no exit, and OnDestroy does not touch it. Loading comes before
-                    // sleeping, so the first download happens at once.
-                    while (true)
+                    // The loop ends after OnDestroy. Loading comes before sleeping, so the first
+                    // download happens at once.
+                    while (!isDestroyed)
                     {
                         LoadRainImages();
                         Thread.Sleep(reloadWeatherInMS);
@@ -289,6 +291,7 @@ namespace WeatherAlarm
 
 		public override void OnDestroy()
 		{
+            isDestroyed = true;
             base.OnDestroy ();
 		}
 		
@@ -366,6 +369,9 @@ namespace WeatherAlarm
 			}
 		}
 		
+		// One call at a time: the worker thread, the screen's threads and SetRadarName all shift
+		// the same arrays.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void LoadRainImages()
 		{
 			//Check wifi option:
@@ -563,7 +569,8 @@ namespace WeatherAlarm
 		}
 		
 		// Matching is case-insensitive against every entry, names and URLs alike. The selected
-		// index is the entry after the match, which is the URL when a name matched.
+		// index is the URL of the matched pair; text that matches nothing keeps the current radar.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void SetRadarName(string text)
 		{
 			int matchIn = 0;
@@ -579,7 +586,7 @@ namespace WeatherAlarm
 				matchIn++;
 			}
 			
-			index = matchIn + 1;
+			index = matchIn < radarAutoCompleteOptions.Length ? matchIn - matchIn % 2 + 1 : radarURLIndex;
 			
 			// Re-selecting the current radar keeps its history. A new radar clears it so frames
 			// from different radars are never compared.
@@ -599,7 +606,7 @@ namespace WeatherAlarm
 				SaveValues();
 			}
 			
-			// Downloads on the calling thread rather than the worker thread.
+			// Downloads on the calling thread rather than the worker thread; the two take turns.
 			LoadRainImages();
 		}
 		

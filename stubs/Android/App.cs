@@ -100,7 +100,11 @@ namespace Android.App
 
 		public static void Destroy(Activity activity)
 		{
-			Send(activity.OnDestroy);
+			Send(() =>
+			{
+				activity.IsDestroyed = true;
+				activity.OnDestroy();
+			});
 		}
 	}
 
@@ -122,6 +126,7 @@ namespace Android.App
 
 		public readonly List<View> Views = new List<View>();
 		public ActionBar ActionBar = new ActionBar();
+		public bool IsDestroyed { get; internal set; }
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState)
 		{

@@ -1,8 +1,6 @@
 // Stand-in for the Android API (Mono.Android): Java.Lang, Android.Runtime, Android.OS, Android.Content,
 // Android.Net, Android.Media and Android.Text, as far as the app uses them.
 using System;
-using System.Linq;
-using System.Reflection;
 using Android.App;
 using Android.Net;
 using Android.OS;
@@ -96,17 +94,20 @@ namespace Android.Content
 			ActivityThread.Post(() => ActivityThread.GetService(service.Component).OnStartCommand(service, 0, ++ActivityThread.startId));
 		}
 
-		// The app's service whose IntentFilter holds the intent's action is bound; the connection
-		// hears of it on the UI thread.
+		// As on Android 5 and later, only an explicit intent, naming the service's class, binds; the
+		// connection hears of it on the UI thread.
 		public bool BindService(Intent service, IServiceConnection conn, Bind flags)
 		{
-			Type type = GetType().Assembly.GetTypes().First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(filter => filter.Actions.Contains(service.Action)));
+			if (service.Component == null)
+			{
+				throw new ArgumentException("Service Intent must be explicit: " + service.Action);
+			}
 			ActivityThread.connections.Add(conn);
 			ActivityThread.Post(() =>
 			{
 				if (ActivityThread.connections.Contains(conn))
 				{
-					conn.OnServiceConnected(new ComponentName(), ActivityThread.GetService(type).OnBind(service));
+					conn.OnServiceConnected(new ComponentName(), ActivityThread.GetService(service.Component).OnBind(service));
 				}
 			});
 			return true;

@@ -104,8 +104,13 @@ public class LauncherTests : IDisposable
 	[Fact]
 	public void ATapOnTheRadarImageMovesTheSquareThereAndATapBelowItDoesNot()
 	{
-		server.frames["IDR404.gif"] = Frame(480, 480);
 		Start();
+		// A tap before the first frame does nothing; the radar box's two clicks then reload.
+		ScreenShows("myAutoCompleteTextView: ACT - 64 km Canberra Radar");
+		Send("tap 100 200");
+		server.frames["IDR404.gif"] = Frame(480, 480);
+		Send("click myAutoCompleteTextView");
+		Send("click myAutoCompleteTextView");
 		ScreenShows("DateTime: Image 1 at ");
 
 		Send("tap 100 200");

@@ -164,5 +164,11 @@ public class ServiceTests
 		Assert.EndsWith("/IDR403.gif", server.requests.ToArray()[^1]);
 		Assert.False(service.ImagesAreDifferent(Decode(server.frames["IDR403.gif"]), service.rainImage[0]));
 		Assert.Null(service.rainImage[1]);
+
+		// A picked URL selects its own radar; text that matches nothing keeps the radar.
+		service.SetRadarName("http://www.bom.gov.au/radar/IDR621.gif");
+		service.SetRadarName("Nowhere Radar");
+		Assert.Equal(357, service.radarURLIndex);
+		Assert.EndsWith("/IDR621.gif", server.requests.ToArray()[^1]);
 	}
 }
