@@ -20,8 +20,6 @@ namespace WeatherAlarm
 	[IntentFilter(new[]{ "com.obnoria.WeatherAlarmService" })]
 	public class WeatherAlarmService : Service
 	{
-		// Alarm Project - Part t : LoadWeatherService
-
 		// This class loads images from the radar
 		// - Loads the latest radar image in background (automatically every 6 mins)
 		// - Compares the latest image versus earlier images in contoured areas specific to RainCheck (WeatherAlarmActivity class)
