@@ -58,8 +58,6 @@ namespace WeatherAlarm
 		
 		public override IBinder OnBind(Intent intent)
 		{
-			// SetRadarName reaches rainImage through this field, so it needs OnBind to have run
-			// first.
 			binder = new LoadWeatherServiceBinder(this);
 			return binder;
 		}
@@ -594,7 +592,7 @@ namespace WeatherAlarm
 				radarURLIndex = index;
 				
 				//And images need to be cleared and reloaded
-				for(int i = 0; i < binder.GetLoadWeatherService().rainImage.Length; i++)
+				for(int i = 0; i < rainImage.Length; i++)
 				{
 					// rainImage[1] stays null until two new frames arrive, so the first frame of a
 					// new radar cannot raise a rain alert.
