@@ -76,9 +76,9 @@ namespace WeatherAlarm
 						int y;
 
 						viewWidth = myRadarImageView.Width;
-						imageWidthScale = (float)binder.GetLoadWeatherService().rainImage[0].Width / (float)viewWidth;
+						imageWidthScale = (float)binder.GetLoadWeatherService().rainImage[0].Width / viewWidth;
 						viewHeight = myRadarImageView.Height;
-						imageHeightScale = (float)binder.GetLoadWeatherService().rainImage[0].Height / (float)viewHeight;
+						imageHeightScale = (float)binder.GetLoadWeatherService().rainImage[0].Height / viewHeight;
 						// Taking the larger of the two ratios matches how an image is scaled to
 						// fit inside the view while keeping its aspect ratio.
 						scaleFactor = Math.Max(imageWidthScale, imageHeightScale);
